@@ -12,7 +12,7 @@ namespace UnityEngine
 {
 	public class Object
 	{
-		public string name { get; set; }
+		public virtual string name { get; set; }
 
 		static Object() { IOSPluginLoader.Register(); }
 	}
@@ -95,6 +95,7 @@ namespace UnityEngine
 	public class Component : Object
 	{
 		public GameObject gameObject { get; internal set; }
+		public override string name { get => gameObject.name; set => gameObject.name = value; }
 		public Transform transform => gameObject.transform;
 		public T GetComponent<T>() => gameObject.GetComponent<T>();
 		public void SendMessage(string methodName, SendMessageOptions options) => gameObject.SendMessage(methodName, options);
