@@ -24,6 +24,14 @@ namespace Headband
 
 		protected void Post(Action action) => work.Add(action);
 
+		// A new recording is a new session: its Bluetooth starts on.
+		protected void Load()
+		{
+			HeadbandRecording current = HeadbandRecording.Current;
+			if (current != recording) bluetooth = current != null;
+			recording = current;
+		}
+
 		void Run()
 		{
 			while (true)
@@ -37,7 +45,7 @@ namespace Headband
 		// Scanning reports each recorded headband once, until the found list is cleared.
 		protected void Scan(bool on)
 		{
-			recording = HeadbandRecording.Current;
+			Load();
 			scanning = on && bluetooth;
 			if (!scanning) return;
 			foreach (string[] device in recording.devices)
@@ -54,10 +62,11 @@ namespace Headband
 			Scan(scanning);
 		}
 
-		// Only the headband whose readings the recording holds answers.
+		// Only the headband whose readings the recording holds answers, after the link's handshake (100 ms).
 		protected void Connect(string address)
 		{
-			recording = HeadbandRecording.Current;
+			Thread.Sleep(100);
+			Load();
 			if (!bluetooth || recording == null || recording.Device(address) == null || recording.streaming != address)
 			{
 				Failed(address);

@@ -38,8 +38,8 @@ namespace com.selnevik.SYTENEXUnityAndroidPlugin
 			functions = functionsCallBack; scan = scanCallBack; connection = connectionCallBack; eeg = eegCallBack;
 			Post(() =>
 			{
-				if (HeadbandRecording.Current == null) { Call(functions, "errorLog", "no headband recording (HEADBAND_RECORDING)"); return; }
-				bluetooth = true;
+				Load();
+				if (recording == null) { Call(functions, "errorLog", "no headband recording (HEADBAND_RECORDING)"); return; }
 				Message("bluetoothSwitchStatus", "on");
 				Call(functions, "initializedFinished");
 			});
