@@ -95,6 +95,7 @@ public class AndroidB0003Tests : EngineTest
 		Connect();
 		ble.disconnectBT(Address);
 		Assert.Equal("Not Connected", ble.getBTConnectionStatus());
+		Thread.Sleep(50);
 
 		Recording("", "AA:BB:CC:00:00:99");
 		ble.connectBT(Address);

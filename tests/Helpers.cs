@@ -11,6 +11,9 @@ using Xunit;
 
 public abstract class EngineTest
 {
+	// The SDKs' timers need a free pool thread while a test thread waits.
+	static EngineTest() { ThreadPool.SetMinThreads(16, 16); }
+
 	protected EngineTest() { Player.Clear(); }
 
 	// A component whose fields are set before it wakes, as a scene loads it.

@@ -272,33 +272,33 @@ public class EEGController : ScriptableObject{
 	public void putEEG_ChangeColorCode( EEGStringCallBack unityBTDelegate)
 	{
 		EEGConstants.changeColorCodeDelegate = new EEGConstants.MyEEGStringCallBack(  unityBTDelegate);
-		EEGConstants.FNFL_EEG_ChangeColorCode( new EEGConstants.MyEEGStringCallBack( callEEG_ChangeColorCode) );
+		EEGConstants.FNFL_EEG_ChangeColorCode( callEEG_ChangeColorCode );
 	}
 	
 	
 	public void putEEG_GetAccXYZ( EEGStringCallBack unityBTDelegate)
 	{
 		EEGConstants.getAccXYZDelegate = new EEGConstants.MyEEGStringCallBack( unityBTDelegate);
-		EEGConstants.FNFL_EEG_GetAccXYZ( new EEGConstants.MyEEGStringCallBack ( callEEG_GetAccXYZ) );
+		EEGConstants.FNFL_EEG_GetAccXYZ( callEEG_GetAccXYZ );
 	}
 	
 	
 	public void putEEG_GetMentalStateData( EEGStringCallBack unityBTDelegate)
 	{
 		EEGConstants.getMentalStateDataDelegate = new EEGConstants.MyEEGStringCallBack( unityBTDelegate);
-		EEGConstants.FNFL_EEG_GetMentalStateData( new EEGConstants.MyEEGStringCallBack ( callEEG_GetMentalStateData) );
+		EEGConstants.FNFL_EEG_GetMentalStateData( callEEG_GetMentalStateData );
 	}
 	
 	public void putEEG_GetConnectionStatus(EEGStringCallBack unityBTDelegate)
 	{
 		EEGConstants.getConnectionStatusDelegate = new EEGConstants.MyEEGStringCallBack( unityBTDelegate);
-		EEGConstants.FNFL_EEG_GetConnectionStatus( new EEGConstants.MyEEGStringCallBack ( callEEG_GetConnectionStatus) );
+		EEGConstants.FNFL_EEG_GetConnectionStatus( callEEG_GetConnectionStatus );
 	}
 	
 	public void putEEG_GetChannelStatus(EEGStringCallBack unityBTDelegate)
 	{
 		EEGConstants.getChannelStatusDelegate = new EEGConstants.MyEEGStringCallBack( unityBTDelegate);
-		EEGConstants.FNFL_EEG_GetChannelStatus( new EEGConstants.MyEEGStringCallBack ( callEEG_GetChannelStatus) );
+		EEGConstants.FNFL_EEG_GetChannelStatus( callEEG_GetChannelStatus );
 	}
 
 	[MonoPInvokeCallback (typeof (EEGConstants.MyEEGStringCallBack))]
