@@ -62,6 +62,19 @@ public class AppTests : EngineTest
 	}
 
 	[Fact]
+	public void SamplingWrapsAroundAfterAWindowOfSamples()
+	{
+		useEEG.mentalStateData[0] = 0.4f;
+		DrawEEGGraphEX_MentalState g = Graph(0);
+		Player.RunFrames(DrawEEGGraphEX_MentalState.FRAME_RATE * (DrawEEGGraphEX_MentalState.WINDOW_SIZE - 1));
+		useEEG.mentalStateData[0] = 0.9f;
+		Player.RunFrames(DrawEEGGraphEX_MentalState.FRAME_RATE);
+		Assert.Equal(0.9f, Window(g)[0]);
+		Assert.Equal(0.4f, Window(g)[1]);
+		Assert.Equal(0.4f, Window(g)[DrawEEGGraphEX_MentalState.WINDOW_SIZE - 1]);
+	}
+
+	[Fact]
 	public void ClearGraphZeroesTheWindowAndResetWindowStartWritesFromTheStartAgain()
 	{
 		useEEG.mentalStateData[0] = 0.4f;
