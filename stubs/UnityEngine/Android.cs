@@ -25,12 +25,6 @@ namespace UnityEngine
 
 		internal AndroidJavaObject() { }
 
-		public AndroidJavaObject(string className, params object[] args)
-		{
-			type = FindClass(className);
-			obj = Activator.CreateInstance(type, Unwrap(args));
-		}
-
 		internal static AndroidJavaObject Wrap(object o) => o == null ? null : new AndroidJavaObject { obj = o, type = o.GetType() };
 
 		internal static Type FindClass(string className)
@@ -39,8 +33,6 @@ namespace UnityEngine
 			Type t = AppDomain.CurrentDomain.GetAssemblies().Select(a => a.GetType(name)).FirstOrDefault(x => x != null);
 			return t ?? throw new AndroidJavaException("java.lang.ClassNotFoundException: " + className);
 		}
-
-		static object[] Unwrap(object[] args) => args.Select(a => a is AndroidJavaObject j ? j.obj : a).ToArray();
 
 		internal static object Invoke(Type type, object target, string methodName, object[] args)
 		{
@@ -65,7 +57,6 @@ namespace UnityEngine
 		public void Call(string methodName, params object[] args) => Invoke(type, obj, methodName, args);
 		public T Call<T>(string methodName, params object[] args) => Convert<T>(Invoke(type, obj, methodName, args));
 		public T Get<T>(string fieldName) => Convert<T>(Field(type, obj, fieldName));
-		public void CallStatic(string methodName, params object[] args) => Invoke(type, null, methodName, args);
 		public T CallStatic<T>(string methodName, params object[] args) => Convert<T>(Invoke(type, null, methodName, args));
 		public T GetStatic<T>(string fieldName) => Convert<T>(Field(type, null, fieldName));
 

@@ -167,8 +167,6 @@ namespace UnityEngine
 			if (routine.MoveNext()) coroutines.Add(c);
 			return c;
 		}
-
-		public void StopAllCoroutines() => coroutines.Clear();
 	}
 
 	public class ScriptableObject : Object
@@ -182,8 +180,6 @@ namespace UnityEngine
 		internal static readonly List<GameObject> objects = new List<GameObject>();
 		static readonly ConcurrentQueue<Action> posted = new ConcurrentQueue<Action>();
 
-		public static int frameCount { get; private set; }
-
 		// Work from other threads (the plugin's UnitySendMessage), done on the main thread at the next frame.
 		internal static void Post(Action work) => posted.Enqueue(work);
 
@@ -196,7 +192,6 @@ namespace UnityEngine
 				lock (objects) scene = objects.ToList();
 				foreach (GameObject o in scene)
 					foreach (MonoBehaviour b in o.components.OfType<MonoBehaviour>().ToList()) b.Frame();
-				frameCount++;
 			}
 		}
 

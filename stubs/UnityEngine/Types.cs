@@ -143,7 +143,6 @@ namespace UnityEngine.Events
 	{
 		event UnityAction listeners;
 		public void AddListener(UnityAction call) => listeners += call;
-		public void RemoveListener(UnityAction call) => listeners -= call;
 		public void Invoke() => listeners?.Invoke();
 	}
 }
