@@ -54,6 +54,15 @@ public abstract class EngineTest
 		return true;
 	}
 
+	// The list that an SDK's getDeviceList hands its callback (after 1 s).
+	public static string[] DeviceList(Action<Action<string[]>> getDeviceList)
+	{
+		string[] list = null;
+		getDeviceList(l => list = l);
+		Assert.True(Until(() => list != null));
+		return list;
+	}
+
 	[DllImport("libc")]
 	static extern int setenv(string name, string value, int overwrite);
 

@@ -64,14 +64,6 @@ public class IOSB0001Tests : EngineTest
 		Assert.True(Until(() => ble.getBTConnectionStatus() == "Connected"));
 	}
 
-	string[] DeviceList()
-	{
-		string[] list = null;
-		ble.getDeviceList(l => list = l);
-		Assert.True(Until(() => list != null));
-		return list;
-	}
-
 	[Fact]
 	public void InitializeReportsBluetoothOnThenCompletionOnce()
 	{
@@ -83,9 +75,9 @@ public class IOSB0001Tests : EngineTest
 	public void DeviceListKeepsOnlySelnevikHeadbandsOrSaysNull()
 	{
 		Start("", Address, "device " + Band + " " + Address + " " + MCU + "\ndevice Polar-H10 " + Other + " X");
-		Assert.Equal(new[] { Band + "|" + Address }, DeviceList());
+		Assert.Equal(new[] { Band + "|" + Address }, DeviceList(ready => ble.getDeviceList(l => ready(l))));
 		Start("", Address, "device Polar-H10 " + Other + " X");
-		Assert.Equal(new[] { "NULL" }, DeviceList());
+		Assert.Equal(new[] { "NULL" }, DeviceList(ready => ble.getDeviceList(l => ready(l))));
 	}
 
 	[Fact]
