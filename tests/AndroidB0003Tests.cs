@@ -43,7 +43,6 @@ public class AndroidB0003Tests : EngineTest
 	public void AppShowsTheFoundHeadbandConnectsOnATapGraphsItsReadingsAndDisconnectsOnTheCross()
 	{
 		Start(string.Concat(Enumerable.Repeat("mental 0.25 0.75 0.1\n", 50)));
-		DrawEEGGraphEX_MentalState relaxation = Graph(0), attention = Graph(1);
 		ble.clearList();
 		Assert.True(Until(() => band.deviceID.text == Band && band.actualID == Address));
 
@@ -51,6 +50,7 @@ public class AndroidB0003Tests : EngineTest
 		Assert.True(Until(() => band.connectionStatus.text == "Connected"));
 		Assert.True(band.crossButton.activeSelf);
 		Assert.True(Until(() => useEEG.mentalStateData[0] == 0.25f && useEEG.mentalStateData[1] == 0.75f));
+		DrawEEGGraphEX_MentalState relaxation = Graph(0), attention = Graph(1);
 		Player.RunFrames(DrawEEGGraphEX_MentalState.FRAME_RATE);
 		Assert.Equal(25f, relaxation.highestRange.anchoredPosition.y, 3);
 		Assert.Equal(75f, attention.highestRange.anchoredPosition.y, 3);
@@ -157,6 +157,22 @@ public class AndroidB0003Tests : EngineTest
 		Thread.Sleep(50);
 		Player.RunFrames(1);
 		Assert.Equal(count, relaxation.Count);
+	}
+
+	[Fact]
+	public void ReadingsKeepComingWhileTheCallerCallsThePluginEveryFrame()
+	{
+		Start(string.Concat(Enumerable.Repeat("mental 0.3 0.6 0.1\n", 20)));
+		int count = 0;
+		eeg.assignRelaxationDelegate(v => count++);
+		Connect();
+		eeg.EEG_StartReceiving();
+		// a call every millisecond, more often than the recording's 5 ms between readings, until all 20 have come
+		Assert.True(Until(() =>
+		{
+			for (int i = 0; i < 3; i++) { ble.startStopScanning("true"); Thread.Sleep(1); }
+			return count >= 20;
+		}));
 	}
 
 	[Fact]

@@ -81,6 +81,16 @@ public class IOSB0001Tests : EngineTest
 	}
 
 	[Fact]
+	public void DeviceListAnswersTheHeadbandsAgainAfterResetScan()
+	{
+		Start("");
+		string[] band = { Band + "|" + Address };
+		Assert.Equal(band, DeviceList(ready => ble.getDeviceList(l => ready(l))));
+		ble.resetScan();
+		Assert.Equal(band, DeviceList(ready => ble.getDeviceList(l => ready(l))));
+	}
+
+	[Fact]
 	public void ResetScanScansForHalfASecond()
 	{
 		Start("");

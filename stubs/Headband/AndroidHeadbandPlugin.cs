@@ -16,6 +16,7 @@ namespace Headband
 		protected string connected;
 		protected bool bluetooth, scanning, streaming;
 		int next;
+		DateTime due;
 
 		protected AndroidHeadbandPlugin()
 		{
@@ -32,12 +33,13 @@ namespace Headband
 			recording = current;
 		}
 
+		// A reading is due `every` ms after the last one (or after EEG started), whatever calls come in between.
 		void Run()
 		{
 			while (true)
 			{
-				if (work.TryTake(out Action action, streaming ? recording.every : Timeout.Infinite)) action();
-				else if (next < recording.readings.Count) Reading(recording.readings[next++]);
+				if (work.TryTake(out Action action, streaming ? Math.Max(0, (int)(due - DateTime.UtcNow).TotalMilliseconds) : Timeout.Infinite)) action();
+				else if (next < recording.readings.Count) { due = DateTime.UtcNow.AddMilliseconds(recording.every); Reading(recording.readings[next++]); }
 				else streaming = false;
 			}
 		}
@@ -86,7 +88,11 @@ namespace Headband
 			Disconnected(address);
 		}
 
-		protected void StartStop(bool on) => streaming = on && connected != null;
+		protected void StartStop(bool on)
+		{
+			if (!streaming && on && connected != null) due = DateTime.UtcNow.AddMilliseconds(recording.every);
+			streaming = on && connected != null;
+		}
 
 		protected string MCUID(string address) => HeadbandRecording.Current?.Device(address)?[2] ?? string.Empty;
 

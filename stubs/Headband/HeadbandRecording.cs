@@ -6,7 +6,8 @@
 //                                     the readings below, in turn, while EEG is on
 // Readings:
 //   mental <relaxation> <attention> <workload>     acc <x> <y> <z>     channels <c1> <c2> <c3> <c4> (1 good, 0 not)
-//   contact <true|false>    battery <level>    bluetooth <on|off>    disconnect (the link breaks)
+//   contact <true|false>    battery <level>    disconnect (the link breaks)
+//   bluetooth off    Bluetooth is switched off: the link drops and the rest of the recording is not played
 using System;
 using System.Collections.Generic;
 using System.IO;

@@ -202,7 +202,10 @@ static void run(job *j)
 		call(sdk == B0003 ? ble_switch_status : switch_status, bluetooth ? "on" : "off");
 		call(sdk == B0003 ? ble_completed_init : completed_init, "done");
 		break;
-	case SCAN: scan(j->on); break;
+	case SCAN: /* a scan switched on starts afresh: it reports the headbands in range again */
+		scanning = j->on;
+		if (!j->on) break;
+		/* fall through */
 	case CLEAR: for (int i = 0; i < device_count; i++) devices[i].found = 0; scan(scanning); break;
 	case CONNECT: connect_to(j->arg); break;
 	case DISCONNECT: disconnect(); break;
