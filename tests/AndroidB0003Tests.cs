@@ -12,12 +12,12 @@ public class AndroidB0003Tests : EngineTest
 	readonly BLEController ble = BLEController.getInstance();
 	readonly EEGController eeg = EEGController.getInstance();
 	readonly ConcurrentQueue<string> statuses = new ConcurrentQueue<string>();
-	bluetoothButton band;
+	bluetoothButton[] bands;
 
 	// The app started on a recording, with no headband connected and all of the plugin's earlier work done.
-	void Start(string readings, string streaming = Address)
+	void Start(string readings, string streaming = Address, string devices = "device " + Band + " " + Address + " " + MCU)
 	{
-		Recording(readings, streaming);
+		Recording(readings, streaming, devices);
 		AppScene();
 		Player.RunFrames(1);
 		if (ble.getCurrentConnectedDevice() != "") ble.disconnectBT(ble.getCurrentConnectedDevice());
@@ -28,7 +28,7 @@ public class AndroidB0003Tests : EngineTest
 		ble.clearList();
 		Assert.True(Until(() => answered));
 		Player.Clear();
-		band = AppScene();
+		bands = AppScene();
 		Player.RunFrames(1);
 	}
 
@@ -40,24 +40,33 @@ public class AndroidB0003Tests : EngineTest
 	}
 
 	[Fact]
-	public void AppShowsTheFoundHeadbandConnectsOnATapGraphsItsReadingsAndDisconnectsOnTheCross()
+	public void AppShowsEachHeadbandOnItsButtonConnectsTheTappedOneGraphsItsReadingsAndDisconnectsOnItsCross()
 	{
-		Start(string.Concat(Enumerable.Repeat("mental 0.25 0.75 0.1\n", 50)));
+		const string Silent = "AA:BB:CC:00:00:09";
+		Start(string.Concat(Enumerable.Repeat("mental 0.25 0.75 0.1\n", 50)), Address,
+			"device " + Band + " " + Address + " " + MCU + "\ndevice SILENT-T2 " + Silent + " X");
 		ble.clearList();
-		Assert.True(Until(() => band.deviceID.text == Band && band.actualID == Address));
+		Assert.True(Until(() => bands[1].actualID == Silent));
+		Assert.Equal((Band, Address, "SILENT-T2", "Not Connected"),
+			(bands[0].deviceID.text, bands[0].actualID, bands[1].deviceID.text, bands[1].connectionStatus.text));
 
-		band.thisButton.onClick.Invoke();
-		Assert.True(Until(() => band.connectionStatus.text == "Connected"));
-		Assert.True(band.crossButton.activeSelf);
+		bands[1].thisButton.onClick.Invoke();
+		Assert.True(Until(() => bands[1].connectionStatus.text == "Not Connected"));
+		bands[0].thisButton.onClick.Invoke();
+		Assert.True(Until(() => bands[0].connectionStatus.text == "Connected"));
+		Assert.True(bands[0].crossButton.activeSelf);
+		bands[1].thisButton.onClick.Invoke();
+		Assert.Equal(("Connected", "Not Connected"), (bands[0].connectionStatus.text, bands[1].connectionStatus.text));
+		Assert.False(bands[1].crossButton.activeSelf);
 		Assert.True(Until(() => useEEG.mentalStateData[0] == 0.25f && useEEG.mentalStateData[1] == 0.75f));
 		DrawEEGGraphEX_MentalState relaxation = Graph(0), attention = Graph(1);
 		Player.RunFrames(DrawEEGGraphEX_MentalState.FRAME_RATE);
 		Assert.Equal(25f, relaxation.highestRange.anchoredPosition.y, 3);
 		Assert.Equal(75f, attention.highestRange.anchoredPosition.y, 3);
 
-		band.crossButton.GetComponent<Button>().onClick.Invoke();
-		Assert.Equal("Not Connected", band.connectionStatus.text);
-		Assert.False(band.crossButton.activeSelf);
+		bands[0].crossButton.GetComponent<Button>().onClick.Invoke();
+		Assert.Equal("Not Connected", bands[0].connectionStatus.text);
+		Assert.False(bands[0].crossButton.activeSelf);
 	}
 
 	[Fact]
@@ -164,14 +173,15 @@ public class AndroidB0003Tests : EngineTest
 	{
 		Start(string.Concat(Enumerable.Repeat("mental 0.3 0.6 0.1\n", 20)));
 		int count = 0;
-		eeg.assignRelaxationDelegate(v => count++);
+		eeg.assignRelaxationDelegate(v => Interlocked.Increment(ref count));
 		Connect();
 		eeg.EEG_StartReceiving();
 		// a call every millisecond, more often than the recording's 5 ms between readings, until all 20 have come
+		// (each by proxy and by message)
 		Assert.True(Until(() =>
 		{
 			for (int i = 0; i < 3; i++) { ble.startStopScanning("true"); Thread.Sleep(1); }
-			return count >= 20;
+			return count >= 40;
 		}));
 	}
 

@@ -186,7 +186,8 @@ public class AppTests : EngineTest
 	public void ChangeSceneUnloadsTheAppsDelegatesAndLoadsTheScene()
 	{
 		Recording("mental 0.9 0.8 0.1");
-		bluetoothButton band = AppScene();
+		AppScene();
+		Player.RunFrames(1);
 		Assert.True(Until(() => SYTENEX_SDK_ANDROID.BLEController.getInstance().getBTStatus() == "Device_On"));
 		SYTENEX_SDK_ANDROID.EEGController.getInstance().EEG_GetMentalStateData("<mental>0.6 0.4 0.1");
 		Assert.Equal(0.6f, useEEG.mentalStateData[0]);

@@ -77,18 +77,20 @@ public abstract class EngineTest
 		setenv("HEADBAND_RECORDING", path, 1);
 	}
 
-	// The app's scene: the bluetooth button and the game object that carries SYTENEX_EEG.
-	public static bluetoothButton AppScene()
+	// The app's scene: two device buttons and the game object that carries SYTENEX_EEG.
+	public static bluetoothButton[] AppScene()
 	{
-		bluetoothButton b = Add<bluetoothButton>("BluetoothButton", x =>
-		{
-			x.deviceID = new GameObject("DeviceID").AddComponent<Text>();
-			x.connectionStatus = new GameObject("Status").AddComponent<Text>();
-			x.thisButton = x.gameObject.AddComponent<Button>();
-			x.crossButton = new GameObject("Cross");
-			x.crossButton.AddComponent<Button>();
-		});
-		Add<SYTENEX_EEG>("SYTENEX_EEG", s => s.deviceButton = b);
-		return b;
+		bluetoothButton[] buttons = new bluetoothButton[2];
+		for (int i = 0; i < buttons.Length; i++)
+			buttons[i] = Add<bluetoothButton>("BluetoothButton" + i, x =>
+			{
+				x.deviceID = new GameObject("DeviceID").AddComponent<Text>();
+				x.connectionStatus = new GameObject("Status").AddComponent<Text>();
+				x.thisButton = x.gameObject.AddComponent<Button>();
+				x.crossButton = new GameObject("Cross");
+				x.crossButton.AddComponent<Button>();
+			});
+		Add<SYTENEX_EEG>("SYTENEX_EEG", s => s.deviceButtons = buttons);
+		return buttons;
 	}
 }

@@ -1,7 +1,9 @@
 // Plays the engine's part for the mobile-QEEG app: builds its scene in code, runs frames (60 a second) while the
-// headband recording lasts, taps the found headband's button as a user would, and prints what the app shows.
+// headband recording lasts, taps the found headbands' buttons in turn until one connects, as a user would, and
+// prints what the app shows.
 // Usage: dotnet run --project examples/QEEGExample -- <headband recording>
 using System;
+using System.Linq;
 using System.Threading;
 using UnityEngine;
 using UnityEngine.UI;
@@ -39,13 +41,17 @@ static class Program
 		Environment.SetEnvironmentVariable("HEADBAND_RECORDING", System.IO.Path.GetFullPath(args[0]));
 		Headband.HeadbandRecording recording = Headband.HeadbandRecording.Read(args[0]);
 
-		// The bluetooth button
-		bluetoothButton device = Inactive("BluetoothButton").AddComponent<bluetoothButton>();
-		device.deviceID = Inactive("DeviceID", device.transform).AddComponent<Text>();
-		device.connectionStatus = Inactive("ConnectionStatus", device.transform).AddComponent<Text>();
-		device.thisButton = device.gameObject.AddComponent<Button>();
-		device.crossButton = Inactive("Cross", device.transform);
-		device.crossButton.AddComponent<Button>();
+		// The device buttons, one a headband found
+		bluetoothButton[] devices = new bluetoothButton[3];
+		for (int i = 0; i < devices.Length; i++)
+		{
+			bluetoothButton device = devices[i] = Inactive("BluetoothButton" + i).AddComponent<bluetoothButton>();
+			device.deviceID = Inactive("DeviceID", device.transform).AddComponent<Text>();
+			device.connectionStatus = Inactive("ConnectionStatus", device.transform).AddComponent<Text>();
+			device.thisButton = device.gameObject.AddComponent<Button>();
+			device.crossButton = Inactive("Cross", device.transform);
+			device.crossButton.AddComponent<Button>();
+		}
 
 		// The graph panel with its two mental state graphs
 		GameObject panel = Inactive("GraphPanel");
@@ -62,28 +68,31 @@ static class Program
 
 		// The game object whose name the SDK hands the plugin
 		SYTENEX_EEG app = Inactive("SYTENEX_EEG").AddComponent<SYTENEX_EEG>();
-		app.deviceButton = device;
-		foreach (GameObject o in new[] { device.gameObject, device.deviceID.gameObject, device.connectionStatus.gameObject, panel, graphs,
-			relaxation.gameObject, attention.gameObject, graphPanel.selectionList, app.gameObject })
+		app.deviceButtons = devices;
+		foreach (bluetoothButton device in devices)
+			foreach (Transform child in device.transform) if (child.gameObject != device.crossButton) child.gameObject.SetActive(true);
+		foreach (GameObject o in devices.Select(d => d.gameObject).Concat(new[] { panel, graphs, relaxation.gameObject, attention.gameObject,
+			graphPanel.selectionList, app.gameObject }))
 			o.SetActive(true);
 		foreach (DrawEEGGraphEX_MentalState g in graphPanel.graphs_MentalState)
 			foreach (Transform indicator in g.transform) indicator.gameObject.SetActive(true);
 
 		int frames = (recording.readings.Count * recording.every + 2000) * 60 / 1000;
+		Func<string> buttons = () => string.Join("  |  ", devices.Select(d => string.IsNullOrEmpty(d.actualID) ? "-" : d.deviceID.text + " " + d.connectionStatus.text));
 		string shown = null;
-		bool tapped = false;
+		bluetoothButton tapped = null;
+		int next = 0;
 		for (int frame = 0; frame < frames; frame++)
 		{
 			Player.RunFrames(1);
-			string now = "device: " + device.deviceID.text + " (" + device.actualID + ")  status: " + device.connectionStatus.text;
-			if (now != shown) Console.WriteLine("frame " + frame + "  " + (shown = now));
-			if (!tapped && !string.IsNullOrEmpty(device.actualID))
+			if (buttons() != shown) Console.WriteLine("frame " + frame + "  buttons: " + (shown = buttons()));
+			if ((tapped == null || tapped.connectionStatus.text == "Not Connected") && next < devices.Length && !string.IsNullOrEmpty(devices[next].actualID))
 			{
-				Console.WriteLine("frame " + frame + "  tap " + device.deviceID.text);
-				device.thisButton.onClick.Invoke();
-				tapped = true;
+				tapped = devices[next++];
+				Console.WriteLine("frame " + frame + "  tap " + tapped.deviceID.text);
+				tapped.thisButton.onClick.Invoke();
 			}
-			if (frame % DrawEEGGraphEX_MentalState.FRAME_RATE == 1 && device.connectionStatus.text == "Connected")
+			if (frame % DrawEEGGraphEX_MentalState.FRAME_RATE == 1 && tapped?.connectionStatus.text == "Connected")
 			{
 				string line = "frame " + frame;
 				foreach (DrawEEGGraphEX_MentalState g in graphPanel.graphs_MentalState)
@@ -93,12 +102,12 @@ static class Program
 			}
 			Thread.Sleep(1000 / 60);
 		}
-		if (device.crossButton.activeSelf)
+		if (tapped != null && tapped.crossButton.activeSelf)
 		{
-			Console.WriteLine("tap the cross");
-			device.crossButton.GetComponent<Button>().onClick.Invoke();
+			Console.WriteLine("tap the cross of " + tapped.deviceID.text);
+			tapped.crossButton.GetComponent<Button>().onClick.Invoke();
 			Player.RunFrames(1);
-			Console.WriteLine("status: " + device.connectionStatus.text);
+			Console.WriteLine("buttons: " + buttons());
 		}
 		return 0;
 	}

@@ -5,7 +5,8 @@ using SYTENEX_SDK_ANDROID;
 public class SYTENEX_EEG : MonoBehaviour {
 
 	public static SYTENEX_EEG instance;
-	public bluetoothButton deviceButton;		//Button showing the headband found
+	public bluetoothButton[] deviceButtons;	//Buttons showing the headbands found, one each
+	private bluetoothButton tappedButton;		//Button of the headband tapped to connect
 	private BLEController bleController;
 	private EEGController eegController;
 
@@ -20,31 +21,41 @@ public class SYTENEX_EEG : MonoBehaviour {
 		bleController.addBTDeviceConnectionDelegate (connectionStatusChanged);
 		eegController.assignRelaxationDelegate (relaxationChanged);
 		eegController.assignAttentionDelegate (attentionChanged);
-		deviceButton.thisButton.onClick.AddListener (connectDevice);
-		deviceButton.crossButton.GetComponent<Button> ().onClick.AddListener (disconnectDevice);
-		deviceButton.crossButton.SetActive (false);
+		foreach (bluetoothButton button in deviceButtons) {
+			button.thisButton.onClick.AddListener (() => connectDevice (button));
+			button.crossButton.GetComponent<Button> ().onClick.AddListener (() => disconnectDevice (button));
+			button.crossButton.SetActive (false);
+		}
 		//The plugin sends its messages to this GameObject
 		bleController.initializeBT (gameObject.name);
 	}
 
-	//Found headband: "name|address"
+	//Found headband: "name|address", shown on the next free button (found again: it keeps its button)
 	void deviceFound (string device) {
 		string[] found = device.Split ('|');
-		deviceButton.deviceID.text = found [0];
-		deviceButton.actualID = found [found.Length - 1];
+		string address = found [found.Length - 1];
+		if (System.Array.Exists (deviceButtons, button => button.actualID == address)) return;
+		bluetoothButton free = System.Array.Find (deviceButtons, button => string.IsNullOrEmpty (button.actualID));
+		if (free == null) return;
+		free.deviceID.text = found [0];
+		free.actualID = address;
+		free.connectionStatus.text = BLEController.BLEConstantsExternal.notConnected;
 	}
 
-	void connectDevice () {
-		bleController.connectBT (deviceButton.actualID);
+	void connectDevice (bluetoothButton button) {
+		//While a headband is connected the SDK ignores the tap, and its status stays on its button
+		if (bleController.getCurrentConnectedDevice () == "") tappedButton = button;
+		bleController.connectBT (button.actualID);
 	}
 
-	void disconnectDevice () {
-		bleController.disconnectBT (deviceButton.actualID);
+	void disconnectDevice (bluetoothButton button) {
+		bleController.disconnectBT (button.actualID);
 	}
 
 	void connectionStatusChanged (string status) {
-		deviceButton.connectionStatus.text = status;
-		deviceButton.crossButton.SetActive (status == BLEController.BLEConstantsExternal.connected);
+		if (tappedButton == null) return;
+		tappedButton.connectionStatus.text = status;
+		tappedButton.crossButton.SetActive (status == BLEController.BLEConstantsExternal.connected);
 		if (status == BLEController.BLEConstantsExternal.connected) {
 			eegController.EEG_StartReceiving ();
 		}
