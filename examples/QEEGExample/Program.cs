@@ -69,10 +69,8 @@ static class Program
 		// The game object whose name the SDK hands the plugin
 		SYTENEX_EEG app = Inactive("SYTENEX_EEG").AddComponent<SYTENEX_EEG>();
 		app.deviceButtons = devices;
-		foreach (bluetoothButton device in devices)
-			foreach (Transform child in device.transform) if (child.gameObject != device.crossButton) child.gameObject.SetActive(true);
-		foreach (GameObject o in devices.Select(d => d.gameObject).Concat(new[] { panel, graphs, relaxation.gameObject, attention.gameObject,
-			graphPanel.selectionList, app.gameObject }))
+		foreach (GameObject o in devices.SelectMany(d => new[] { d.gameObject, d.deviceID.gameObject, d.connectionStatus.gameObject })
+			.Concat(new[] { panel, graphs, relaxation.gameObject, attention.gameObject, graphPanel.selectionList, app.gameObject }))
 			o.SetActive(true);
 		foreach (DrawEEGGraphEX_MentalState g in graphPanel.graphs_MentalState)
 			foreach (Transform indicator in g.transform) indicator.gameObject.SetActive(true);
