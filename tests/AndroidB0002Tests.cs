@@ -84,6 +84,7 @@ public class AndroidB0002Tests : EngineTest
 		Assert.Equal(new[] { Band + "|" + Address }, DeviceList(ready => ble.getDeviceList(l => ready(l))));
 		Start("", Address, "device Polar-H10 " + Other + " X");
 		Assert.Equal(new[] { "NULL" }, DeviceList(ready => ble.getDeviceList(l => ready(l))));
+		DeviceListAskedAgainAnswersEachCaller(ready => ble.getDeviceList(l => ready(l)));
 	}
 
 	[Fact]
@@ -175,6 +176,13 @@ public class AndroidB0002Tests : EngineTest
 		Assert.Equal((0.5f, 1f), (relaxation, attention));
 		eeg.EEG_GetChannelStatus("1011");
 		Assert.Equal(new[] { true, false, true, true }, channels);
+		CommaDecimals(() =>
+		{
+			eeg.EEG_GetAccXYZ("<0.1>0.8>0.2>");
+			eeg.EEG_GetMentalStateData("<0.25>0.75>");
+		});
+		Assert.Equal(new[] { 0.1f, 0.8f, 0.2f }, acc);
+		Assert.Equal((0.25f, 0.75f), (relaxation, attention));
 
 		eeg.EEG_GetAccXYZ("<0>-1>0>");
 		eeg.EEG_GetMentalStateData("<0.5>0.6>");

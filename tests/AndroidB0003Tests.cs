@@ -217,5 +217,16 @@ public class AndroidB0003Tests : EngineTest
 		Assert.False(contact);
 		eeg.EEG_GetChannelStatus("<channels>0 1 1 0");
 		Assert.Equal(new[] { false, true, true, false }, channels);
+
+		// extra values, doubled or trailing spaces, and a phone that writes decimals with a comma
+		CommaDecimals(() =>
+		{
+			eeg.EEG_GetAccXYZ("<acc>0.5  0.25 1.5 ");
+			Assert.Equal(new[] { 0.5f, 0.25f, 1.5f }, acc);
+			eeg.EEG_GetMentalStateData("<mental>0.4 0.3 0.1 0.2");
+			Assert.Equal((0.4f, 0.3f), (relaxation, attention));
+		});
+		eeg.EEG_GetChannelStatus("<channels>1  0 1 1 0");
+		Assert.Equal(new[] { true, false, true, true }, channels);
 	}
 }

@@ -1,4 +1,6 @@
 using System;
+using System.Collections.Concurrent;
+using System.Globalization;
 using System.IO;
 using System.Runtime.InteropServices;
 using System.Threading;
@@ -8,6 +10,9 @@ using Xunit;
 
 // One engine and one set of SDK singletons a process: tests run one at a time.
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+// A component that does something when its first frame starts.
+public class OnStart : MonoBehaviour { public Action action; void Start() => action(); }
 
 public abstract class EngineTest
 {
@@ -61,6 +66,35 @@ public abstract class EngineTest
 		getDeviceList(l => list = l);
 		Assert.True(Until(() => list != null));
 		return list;
+	}
+
+	// The list asked twice in one frame, then again from the first answer: each caller gets one answer, on the main thread.
+	public static void DeviceListAskedAgainAnswersEachCaller(Action<Action<string[]>> getDeviceList)
+	{
+		int main = Environment.CurrentManagedThreadId;
+		ConcurrentQueue<string> answered = new ConcurrentQueue<string>();
+		Action<string[]> answer(string caller, Action then = null) => l =>
+		{
+			answered.Enqueue(caller + (Environment.CurrentManagedThreadId == main ? "" : " off the main thread"));
+			then?.Invoke();
+		};
+		Add<OnStart>("Caller", c => c.action = () =>
+		{
+			getDeviceList(answer("first", () => getDeviceList(answer("third"))));
+			getDeviceList(answer("second"));
+		});
+		Assert.True(Until(() => answered.Count >= 3));
+		Thread.Sleep(1100);
+		Player.RunFrames(1);
+		Assert.Equal(new[] { "first", "second", "third" }, answered);
+	}
+
+	// Runs the action where a comma is the decimal separator.
+	public static void CommaDecimals(Action action)
+	{
+		CultureInfo culture = CultureInfo.CurrentCulture;
+		CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+		try { action(); } finally { CultureInfo.CurrentCulture = culture; }
 	}
 
 	[DllImport("libc")]

@@ -78,6 +78,7 @@ public class IOSB0001Tests : EngineTest
 		Assert.Equal(new[] { Band + "|" + Address }, DeviceList(ready => ble.getDeviceList(l => ready(l))));
 		Start("", Address, "device Polar-H10 " + Other + " X");
 		Assert.Equal(new[] { "NULL" }, DeviceList(ready => ble.getDeviceList(l => ready(l))));
+		DeviceListAskedAgainAnswersEachCaller(ready => ble.getDeviceList(l => ready(l)));
 	}
 
 	[Fact]
@@ -141,6 +142,23 @@ public class IOSB0001Tests : EngineTest
 		Assert.Equal("Not Connected", ble.getBTConnectionStatus());
 		Assert.Equal("", ble.getCurrentConnectedDevice());
 		ble.bluetoothSwitchStatus("on");
+	}
+
+	[Fact]
+	public void ParsersReadTheDocumentedAccelerationFormatWhereDecimalsHaveACommaToo()
+	{
+		float[] acc = null; float relaxation = -1, attention = -1;
+		eeg.assignACCDelegate(v => acc = v.ToArray());
+		eeg.assignRelaxationDelegate(v => relaxation = v);
+		eeg.assignAttentionDelegate(v => attention = v);
+		eeg.EEG_StartReceiving();
+		CommaDecimals(() =>
+		{
+			eeg.EEG_GetAccXYZ("-500.030000>615.000000>0.000000<");
+			eeg.EEG_GetMentalStateData("<0.5>0.25>");
+		});
+		Assert.Equal(new[] { -500.03f, 615f, 0f }, acc);
+		Assert.Equal((0.5f, 0.25f), (relaxation, attention));
 	}
 
 	[Fact]

@@ -146,4 +146,23 @@ public class IOSB0003Tests : EngineTest
 		Thread.Sleep(50);
 		Assert.Equal(count, relaxation.Count);
 	}
+
+	[Fact]
+	public void ParsersTakeExtraValuesAndSpacesWhereDecimalsHaveACommaToo()
+	{
+		float[] acc = null; bool[] channels = null; float relaxation = -1, attention = -1;
+		eeg.assignACCDelegate(v => acc = v.ToArray());
+		eeg.assignChannelStatusDelegate(v => channels = v.ToArray());
+		eeg.assignRelaxationDelegate(v => relaxation = v);
+		eeg.assignAttentionDelegate(v => attention = v);
+		CommaDecimals(() =>
+		{
+			eeg.EEG_GetAccXYZ("<acc>0.5  0.25 1.5 ");
+			eeg.EEG_GetMentalStateData("<mental>0.4 0.3 0.1 0.2");
+		});
+		Assert.Equal(new[] { 0.5f, 0.25f, 1.5f }, acc);
+		Assert.Equal((0.4f, 0.3f), (relaxation, attention));
+		eeg.EEG_GetChannelStatus("<channels>1  0 1 1 0");
+		Assert.Equal(new[] { true, false, true, true }, channels);
+	}
 }

@@ -42,7 +42,7 @@ static class Program
 		eeg.putEEG_GetGoodConnectionCheck(eeg.EEG_GetGoodConnectionCheck);
 		eeg.putEEG_GetChannelStatus(eeg.EEG_GetChannelStatus);
 		eeg.putEEG_batteryLevelUpdate(eeg.EEG_GetBatteryLevelUpdate);
-		ble.assignScanCallBack(found.Add);
+		ble.assignScanCallBack(d => { lock (found) found.Add(d); });
 		ble.addBTDeviceConnectionDelegate(s => Console.WriteLine("status: " + (status = s)));
 		eeg.assignRelaxationDelegate(v => relaxation = v);
 		eeg.assignAttentionDelegate(v => Console.WriteLine("relaxation " + relaxation + "  attention " + v));
@@ -56,8 +56,10 @@ static class Program
 		Console.WriteLine("Bluetooth: " + ble.getBTStatus());
 		ble.startStopScanning("true");
 		Thread.Sleep(1000);
-		Console.WriteLine("found: " + string.Join(", ", found));
-		foreach (string device in found.ToList())
+		string[] devices;
+		lock (found) devices = found.ToArray();
+		Console.WriteLine("found: " + string.Join(", ", devices));
+		foreach (string device in devices)
 		{
 			Console.WriteLine("connect " + device);
 			status = null;

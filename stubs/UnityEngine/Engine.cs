@@ -1,12 +1,14 @@
 // Stand-in for the Unity engine (UnityEngine.dll): game objects, components, the MonoBehaviour life cycle
 // (Awake and OnEnable on AddComponent, Start before the first frame, Update and coroutines once a frame),
-// SendMessage by reflection, and Player.RunFrames, which plays the engine's frame loop. No rendering.
+// SendMessage by reflection, the main thread's SynchronizationContext, and Player.RunFrames, which plays the engine's
+// frame loop. No rendering.
 using System;
 using System.Collections;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
+using System.Threading;
 
 namespace UnityEngine
 {
@@ -183,8 +185,17 @@ namespace UnityEngine
 		// Work from other threads (the plugin's UnitySendMessage), done on the main thread at the next frame.
 		internal static void Post(Action work) => posted.Enqueue(work);
 
+		// The main thread's SynchronizationContext while frames run, as Unity's: what is posted to it runs at the next frame.
+		sealed class MainThreadContext : SynchronizationContext
+		{
+			public override void Post(SendOrPostCallback d, object state) => Player.Post(() => d(state));
+		}
+		static readonly SynchronizationContext mainThread = new MainThreadContext();
+
 		public static void RunFrames(int frames)
 		{
+			SynchronizationContext previous = SynchronizationContext.Current;
+			SynchronizationContext.SetSynchronizationContext(mainThread);
 			for (int i = 0; i < frames; i++)
 			{
 				while (posted.TryDequeue(out Action work)) work();
@@ -193,6 +204,7 @@ namespace UnityEngine
 				foreach (GameObject o in scene)
 					foreach (MonoBehaviour b in o.components.OfType<MonoBehaviour>().ToList()) b.Frame();
 			}
+			SynchronizationContext.SetSynchronizationContext(previous);
 		}
 
 		// Unloads every object of the active scene.

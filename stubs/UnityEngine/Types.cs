@@ -68,6 +68,7 @@ namespace UnityEngine
 	public static class Application
 	{
 		public static string dataPath => Path.Combine(AppContext.BaseDirectory, "Data");
+		public static string persistentDataPath => Path.Combine(AppContext.BaseDirectory, "PersistentData");
 	}
 
 	public class TextAsset : Object

@@ -313,6 +313,7 @@ namespace NORVETO {
 
 			// --------------- Turn on scan, and turn it off after 0.5 sec
 			BLEConstants.StartScanDevice();
+			if(scanResetTimer!=null) scanResetTimer.Dispose();
 			scanResetTimer=new System.Threading.Timer(resetScanOff, null, 500,-1); // Don't set repeat (-1)
 			// ---------------
 		}

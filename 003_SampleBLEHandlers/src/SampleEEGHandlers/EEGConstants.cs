@@ -51,7 +51,7 @@ namespace NORVETO {
 		{
 			return PATH;
 		}
-		private static string PATH = Application.dataPath + "/SaveFile/";
+		private static string PATH = Application.persistentDataPath + "/SaveFile/";
 		
 		#pragma warning restore 162
 

@@ -108,7 +108,7 @@ namespace NORVETO {
 		{
 			
 			tmpData = tmpData.Substring(tmpData.IndexOf(">")+1, tmpData.Length-tmpData.IndexOf(">")-1);
-			string[] tmp=tmpData.Split(' ');
+			string[] tmp=tmpData.Split(new char[]{' '},System.StringSplitOptions.RemoveEmptyEntries);
 			if(tmp.Length<3)
 			{
 				for(int i=0;i<3;i++)
@@ -116,10 +116,10 @@ namespace NORVETO {
 			}
 			else 
 			{
-				for(int i=0;i<tmp.Length;i++)
+				for(int i=0;i<accbuffer.Length;i++)
 				{
 					
-					float tmpVal=(float)System.Convert.ToDouble(tmp[i]);
+					float tmpVal=(float)System.Convert.ToDouble(tmp[i],System.Globalization.CultureInfo.InvariantCulture);
 					accbuffer[i]=tmpVal;
 				}
 				if(btAccValueDelegate!=null)
@@ -135,7 +135,7 @@ namespace NORVETO {
 			Debug.Log("Inside EEG_GetMentalStateData:"+tmpdata);
 			
 			tmpdata = tmpdata.Substring(tmpdata.IndexOf(">")+1, tmpdata.Length-tmpdata.IndexOf(">")-1);
-			string[] tmp=tmpdata.Split(' ');
+			string[] tmp=tmpdata.Split(new char[]{' '},System.StringSplitOptions.RemoveEmptyEntries);
 			
 			if(tmp.Length<3)
 			{
@@ -144,10 +144,10 @@ namespace NORVETO {
 			}
 			else 
 			{
-				for(int i=0;i<tmp.Length;i++)
+				for(int i=0;i<EEG_MentalStateBuffer.Length;i++)
 				{
 					
-					float tmpVal=(float)System.Convert.ToDouble(tmp[i]);
+					float tmpVal=(float)System.Convert.ToDouble(tmp[i],System.Globalization.CultureInfo.InvariantCulture);
 					EEG_MentalStateBuffer[i]=tmpVal;
 					Debug.Log("EEG_MentalStateBuffer "+ EEG_MentalStateBuffer[i]);
 				}
@@ -187,8 +187,8 @@ namespace NORVETO {
 		{
 			Debug.Log("EEG_GetChannelStatus = "+tmpData);
 			tmpData = tmpData.Substring(tmpData.IndexOf(">")+1, tmpData.Length-tmpData.IndexOf(">")-1);
-			string[] tmp=tmpData.Split(' ');
-			for(int i=0;i<tmp.Length;i++)
+			string[] tmp=tmpData.Split(new char[]{' '},System.StringSplitOptions.RemoveEmptyEntries);
+			for(int i=0;i<tmp.Length && i<chok.Length;i++)
 			{
 				if(tmp[i][0] == '0')
 					chok[i]=false;
@@ -220,7 +220,7 @@ namespace NORVETO {
 					if(tmp[i]=="")
 						continue;
 					
-					float tmpVal=(float)System.Convert.ToDouble(tmp[i]);
+					float tmpVal=(float)System.Convert.ToDouble(tmp[i],System.Globalization.CultureInfo.InvariantCulture);
 					
 					if(accbuffer[1]>0)
 						wavebuffer[i]=tmpVal;
@@ -251,7 +251,7 @@ namespace NORVETO {
 					if(tmp[i]=="")
 						continue;
 					
-					float tmpVal=(float)System.Convert.ToDouble(tmp[i]);
+					float tmpVal=(float)System.Convert.ToDouble(tmp[i],System.Globalization.CultureInfo.InvariantCulture);
 					
 					if(accbuffer[1]>0)
 						freqbuffer[i]=tmpVal;

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using UnityEngine;
 using AOT;
 using NORVETO;
@@ -117,13 +118,13 @@ public class EEGController : ScriptableObject{
 		else{
 			for(  int i =0; i< accXYZ.Length; i++ ){
 				if(accXYZ[i].Contains("<"))
-					accXYZ[i] = accXYZ[i].Remove(0,1);
+					accXYZ[i] = accXYZ[i].Trim('<');
 				if(accXYZ[i].Contains(">"))
 					accXYZ[i] = accXYZ[i].Remove(accXYZ[i].Length-1,1);
 				
 				if(accXYZ[i] == "")
 					continue;
-				float tempFloat = (float)Convert.ToDouble( accXYZ[i] );
+				float tempFloat = (float)Convert.ToDouble( accXYZ[i], CultureInfo.InvariantCulture );
 				accbuffer[i] = tempFloat;
 			}
 		}
@@ -150,7 +151,7 @@ public class EEGController : ScriptableObject{
 				
 								if (attrelVal [j] == "")
 										continue;
-								float tempFloat = (float)Convert.ToDouble (attrelVal [j]);
+								float tempFloat = (float)Convert.ToDouble (attrelVal [j], CultureInfo.InvariantCulture);
 								if (accbuffer [1] > 0)
 										EEG_MentalStateBuffer [j] = tempFloat;
 								else
@@ -228,7 +229,7 @@ public class EEGController : ScriptableObject{
 				
 				if(tempWave[i] == "")
 					continue;
-				float tempFloat = (float)Convert.ToDouble( tempWave[i] );
+				float tempFloat = (float)Convert.ToDouble( tempWave[i], CultureInfo.InvariantCulture );
 				if (accbuffer[1] > 0)
 					wavebuffer[i] = tempFloat;
 				else
@@ -255,7 +256,7 @@ public class EEGController : ScriptableObject{
 				
 				if(tempFreq[i] == "")
 					continue;
-				float tempFloat = (float)Convert.ToDouble( tempFreq[i] );
+				float tempFloat = (float)Convert.ToDouble( tempFreq[i], CultureInfo.InvariantCulture );
 				if (accbuffer[1] > 0)
 					freqbuffer[i] = tempFloat;
 				else

@@ -22,7 +22,7 @@ namespace SYTENEX_SDK_ANDROID
         public const float LOW_MEAN_THRESHOLD = 3.25f;
         public const float EEG_MIN_ATTENTION_THRESHOLD = 63f;
 
-        static string PATH = Application.dataPath + "/SaveFile/";
+        static string PATH = Application.persistentDataPath + "/SaveFile/";
 
         public delegate void MyEEGStringCallBack(string stringIn);
     }

@@ -2,6 +2,7 @@ using UnityEngine;
 
 using System.Collections.Generic;
 using System;
+using System.Globalization;
 
 namespace SYTENEX_SDK_ANDROID
 {
@@ -91,7 +92,7 @@ namespace SYTENEX_SDK_ANDROID
         {
             tmpData = tmpData.Substring(tmpData.IndexOf(">") + 1, tmpData.Length - tmpData.IndexOf(">") - 1);
 
-            string[] strAcc = tmpData.Split(' ');
+            string[] strAcc = tmpData.Split(new char[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
 
             if (strAcc.Length < 3)
             {
@@ -100,9 +101,9 @@ namespace SYTENEX_SDK_ANDROID
                 return;
             }
             // If communication with the EEG Engine is working
-            for (int i = 0; i < strAcc.Length; i++)
+            for (int i = 0; i < accbuffer.Length; i++)
             {
-                float tmpFloat = (float)Convert.ToDouble(strAcc[i]);
+                float tmpFloat = (float)Convert.ToDouble(strAcc[i], CultureInfo.InvariantCulture);
                 accbuffer[i] = tmpFloat;
             }
 
@@ -116,7 +117,7 @@ namespace SYTENEX_SDK_ANDROID
             Debug.Log("Inside EEG_GetMentalStateData:" + tmpdata);
             tmpdata = tmpdata.Substring(tmpdata.IndexOf(">") + 1, tmpdata.Length - tmpdata.IndexOf(">") - 1);
 
-            string[] strEEGMentalState = tmpdata.Split(' ');
+            string[] strEEGMentalState = tmpdata.Split(new char[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
 
             if (strEEGMentalState.Length < EEGConstants.NUM_MENTALSTATES)
             {
@@ -125,9 +126,9 @@ namespace SYTENEX_SDK_ANDROID
                 return;
             }
             // If communication with the EEG Engine is working
-            for (int i = 0; i < strEEGMentalState.Length; i++)
+            for (int i = 0; i < EEGConstants.NUM_MENTALSTATES; i++)
             {
-                float tmpFloat = (float)Convert.ToDouble(strEEGMentalState[i]);
+                float tmpFloat = (float)Convert.ToDouble(strEEGMentalState[i], CultureInfo.InvariantCulture);
                 EEG_MentalStateBuffer[i] = tmpFloat;
                 Debug.Log("EEG_MentalStateBuffer " + EEG_MentalStateBuffer[i]);
             }
@@ -165,9 +166,9 @@ namespace SYTENEX_SDK_ANDROID
             Debug.Log("EEG_GetChannelStatus = " + tmpData);
             tmpData = tmpData.Substring(tmpData.IndexOf(">") + 1, tmpData.Length - tmpData.IndexOf(">") - 1);
 
-            string[] strChannelStatus = tmpData.Split(' ');
+            string[] strChannelStatus = tmpData.Split(new char[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
 
-            for (int i = 0; i < strChannelStatus.Length; i++)
+            for (int i = 0; i < strChannelStatus.Length && i < chok.Length; i++)
             {
                 if (strChannelStatus[i][0] == '0')
                     chok[i] = false;
@@ -200,7 +201,7 @@ namespace SYTENEX_SDK_ANDROID
                 if (strSplit[i] == "")
                     continue;
 
-                float tmpFloat = (float)Convert.ToDouble(strSplit[i]);
+                float tmpFloat = (float)Convert.ToDouble(strSplit[i], CultureInfo.InvariantCulture);
 
                 if (accbuffer[1] > 0)
                     wavebuffer[i] = tmpFloat;
@@ -231,7 +232,7 @@ namespace SYTENEX_SDK_ANDROID
                 if (strSplit[i] == "")
                     continue;
 
-                float tmpFloat = (float)Convert.ToDouble(strSplit[i]);
+                float tmpFloat = (float)Convert.ToDouble(strSplit[i], CultureInfo.InvariantCulture);
 
                 if (accbuffer[1] > 0)
                     freqbuffer[i] = tmpFloat;

@@ -20,7 +20,7 @@ namespace SYTENEX_SDK_ANDROID
         public static AndroidJavaObject blePluginContext = null;
         public static AndroidJavaObject activityObj = null;
 
-        private static string PATH = Application.dataPath + "/SaveFile/";
+        private static string PATH = Application.persistentDataPath + "/SaveFile/";
         //System constants
         public static string getPATH()
         {

@@ -230,8 +230,11 @@ namespace SYTENEX_SDK_ANDROID
         public void getDeviceList(MyBLEListCallBack readyCB)
         {
             clearList();
-            deviceListReady = readyCB;
-            timer = new System.Threading.Timer(new System.Threading.TimerCallback(callGetDeviceListCB), null, 1000, Timeout.Infinite);
+            deviceListReady += readyCB;
+            SynchronizationContext context = SynchronizationContext.Current;
+            if (timer != null) timer.Dispose();
+            timer = new System.Threading.Timer(t => { if (context == null) callGetDeviceListCB(t); else context.Post(callGetDeviceListCB, t); });
+            timer.Change(1000, Timeout.Infinite);
         }
         public string getCurrentConnectedDevice()
         {
@@ -344,6 +347,9 @@ namespace SYTENEX_SDK_ANDROID
         }
         private void callGetDeviceListCB(object State)
         {
+            if (State != timer) return;
+            MyBLEListCallBack deviceListReady = this.deviceListReady;
+            this.deviceListReady = null;
             string[] _deviceList = GetDeviceList();
             if (_deviceList == null)
             {
@@ -356,7 +362,7 @@ namespace SYTENEX_SDK_ANDROID
                 deviceListReady(_deviceList);
             }
             deviceListReady = null;
-            timer.Dispose();
+            ((System.Threading.Timer)State).Dispose();
         }
         private string[] GetDeviceList()
         {

@@ -54,7 +54,7 @@ namespace SYTENEX_SDK_ANDROID
         public static int NUM_SAMPLES_TO_TRACK = 4;
 
         //files path to store RAW EEG data.
-        private static string PATH = Application.dataPath + "/SaveFile/";
+        private static string PATH = Application.persistentDataPath + "/SaveFile/";
         //Static Classes Variables and Methods
         public static string getPATH()
         {

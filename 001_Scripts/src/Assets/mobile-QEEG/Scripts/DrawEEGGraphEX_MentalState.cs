@@ -134,7 +134,7 @@ public class DrawEEGGraphEX_MentalState : MonoBehaviour {
 				if (updateCount == 0)
 					rollAvg [updateCount] = eegWindow [0];
 				else
-					rollAvg [updateCount] = 0.8f * rollAvg [updateCount - 1] + 0.2f * eegWindow [idx];
+					rollAvg [updateCount] = 0.8f * rollAvg [idx] + 0.2f * eegWindow [updateCount];
 				//Check and Update Range Indicator position
 				CheckRange();
 

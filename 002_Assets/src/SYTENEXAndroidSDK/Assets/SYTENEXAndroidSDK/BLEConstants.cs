@@ -20,7 +20,7 @@ namespace SYTENEX_SDK_ANDROID
 
 		public static AndroidJavaClass unityActivityClass;
         public static AndroidJavaClass pluginClass;
-        static string PATH = Application.dataPath + "/SaveFile/";
+        static string PATH = Application.persistentDataPath + "/SaveFile/";
         public static AndroidJavaObject blePlugin = null;
         public static AndroidJavaObject blePluginContext = null;
         public static AndroidJavaObject activityObj = null;

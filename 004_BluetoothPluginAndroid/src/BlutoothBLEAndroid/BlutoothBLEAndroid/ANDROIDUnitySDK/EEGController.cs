@@ -1,5 +1,6 @@
 using UnityEngine;
 using System;
+using System.Globalization;
 using System.Collections.Generic;
 namespace SYTENEX_SDK_ANDROID
 {		
@@ -108,7 +109,7 @@ namespace SYTENEX_SDK_ANDROID
 					continue;
 				}
 
-				float f2 = (float)System.Convert.ToDouble(slist[k]);
+				float f2 = (float)System.Convert.ToDouble(slist[k], CultureInfo.InvariantCulture);
 				accbuffer[k]= f2;
 				
 			}			
@@ -149,7 +150,7 @@ namespace SYTENEX_SDK_ANDROID
                         continue;
                     }
 
-                    float f2 = (float)System.Convert.ToDouble(slist[k]);
+                    float f2 = (float)System.Convert.ToDouble(slist[k], CultureInfo.InvariantCulture);
 
 
                     if (accbuffer[1] > 0)
@@ -237,7 +238,7 @@ namespace SYTENEX_SDK_ANDROID
 					continue;
 				}
 
-				float f2 = (float)System.Convert.ToDouble(slist[k]);
+				float f2 = (float)System.Convert.ToDouble(slist[k], CultureInfo.InvariantCulture);
 				if( accbuffer[1] > 0 )
 				{
 					wavebuffer[k]= f2;
@@ -276,7 +277,7 @@ namespace SYTENEX_SDK_ANDROID
 				{
 					continue;
 				}
-				float f2 = (float)System.Convert.ToDouble(slist[k]);
+				float f2 = (float)System.Convert.ToDouble(slist[k], CultureInfo.InvariantCulture);
 				if( accbuffer[1] > 0 )
 				{
 					freqbuffer[k]= f2;

@@ -21,7 +21,7 @@ namespace NORVETO
         // Filtering section.
 
         public static int NUM_SAMPLES_TO_TRACK = 4;
-        private static string PATH = Application.dataPath + "/SaveFile/";
+        private static string PATH = Application.persistentDataPath + "/SaveFile/";
 
         public delegate void MyEEGStringCallBack(string stringIn);
         public delegate void btBoolIOSCallback(bool btValues);

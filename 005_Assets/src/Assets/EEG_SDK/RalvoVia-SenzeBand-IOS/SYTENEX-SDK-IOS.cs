@@ -111,7 +111,7 @@ namespace NORVETO
         [DllImport("__Internal", EntryPoint = "_iOSBluetoothResumeEEGDatarecording")]
         public static extern void _iOSBluetoothResumeEEGDatarecording();
 
-        private static string PATH = Application.dataPath + "/SaveFile/";
+        private static string PATH = Application.persistentDataPath + "/SaveFile/";
         public static string getPATH()
         {
             return PATH;
@@ -428,8 +428,11 @@ namespace NORVETO
 
         public void getDeviceList(MyBLEListCallBack readyCB)
         {
-            deviceListReady = readyCB;
-            timer = new Timer(callGetDeviceListCB,null,1000,Timeout.Infinite);
+            deviceListReady += readyCB;
+            SynchronizationContext context = SynchronizationContext.Current;
+            if (timer != null) timer.Dispose();
+            timer = new Timer(t => { if (context == null) callGetDeviceListCB(t); else context.Post(callGetDeviceListCB, t); });
+            timer.Change(1000,Timeout.Infinite);
         }
 
         public string getCurrentConnectedDevice()
@@ -491,6 +494,7 @@ namespace NORVETO
         {
             Debug.Log("Reset scan is called");
             BLEConstants.scanOn(true);
+            if (scanResetTimer != null) scanResetTimer.Dispose();
             scanResetTimer = new Timer(resetScanOff,null,500,Timeout.Infinite);
         }
 
@@ -568,6 +572,9 @@ namespace NORVETO
 
         void callGetDeviceListCB(object State)
         {
+            if (State != timer) return;
+            MyBLEListCallBack deviceListReady = this.deviceListReady;
+            this.deviceListReady = null;
             string [] List = GetDeviceList();
             clearList();
 
@@ -584,7 +591,7 @@ namespace NORVETO
             }
             
             deviceListReady = null;
-            timer.Dispose();
+            ((Timer)State).Dispose();
         }
 
         /// <summary>
