@@ -28,7 +28,7 @@ public class B0002Receiver : MonoBehaviour
 	public void EEG_GetChannelStatus(string s) { Log("EEG_GetChannelStatus", s); eeg.EEG_GetChannelStatus(s); }
 }
 
-// The Android SDK B0002 (004) on its plugin stand-in.
+// The Android SDK B0002 on its plugin stand-in.
 public class AndroidB0002Tests : EngineTest
 {
 	const string Other = "AA:BB:CC:00:00:02";

@@ -6,7 +6,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
-// The app with the Android SDK B0003 (002) on its plugin stand-in.
+// The app with the Android SDK B0003 on its plugin stand-in.
 public class AndroidB0003Tests : EngineTest
 {
 	readonly BLEController ble = BLEController.getInstance();

@@ -6,7 +6,7 @@ using System.Threading;
 using IOS_B0001::NORVETO;
 using Xunit;
 
-// The iOS SDK B0001 (005) on the iOS plugin stand-in.
+// The iOS SDK B0001 on the iOS plugin stand-in.
 public class IOSB0001Tests : EngineTest
 {
 	const string Other = "AA:BB:CC:00:00:02";

@@ -5,7 +5,7 @@ using System.Threading;
 using IOS_B0003::NORVETO;
 using Xunit;
 
-// The iOS SDK B0003 (003) on the iOS plugin stand-in.
+// The iOS SDK B0003 on the iOS plugin stand-in.
 public class IOSB0003Tests : EngineTest
 {
 	static readonly BLEController ble = BLEController.getInstance();

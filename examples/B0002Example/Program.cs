@@ -1,4 +1,4 @@
-// Plays the caller of the Android SDK B0002 (004): its receiving game object, then Bluetooth, a scan, the found list,
+// Plays the caller of the Android SDK B0002: its receiving game object, then Bluetooth, a scan, the found list,
 // a connect to each listed headband in turn until one connects, the version and MCU id, and EEG while the headband
 // recording lasts; it prints what the SDK hands back.
 // Usage: dotnet run --project examples/B0002Example -- <headband recording>

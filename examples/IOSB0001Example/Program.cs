@@ -1,4 +1,4 @@
-// Plays the caller of the iOS SDK B0001 (005): it hands the plugin its callbacks, then starts Bluetooth, scans, lists
+// Plays the caller of the iOS SDK B0001: it hands the plugin its callbacks, then starts Bluetooth, scans, lists
 // the headbands found, connects to each in turn until one connects, and receives EEG while the headband recording
 // lasts; it prints what the SDK hands back (B0001 hands the MCU id over when a headband connects).
 // Usage: dotnet run --project examples/IOSB0001Example -- <headband recording>

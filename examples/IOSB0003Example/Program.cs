@@ -1,4 +1,4 @@
-// Plays the caller of the iOS SDK B0003 (003): it hands the plugin its callbacks, then starts Bluetooth, scans, connects
+// Plays the caller of the iOS SDK B0003: it hands the plugin its callbacks, then starts Bluetooth, scans, connects
 // to each headband found in turn until one connects, asks the version and MCU id, and receives EEG while the headband
 // recording lasts; it prints what the SDK hands back.
 // Usage: dotnet run --project examples/IOSB0003Example -- <headband recording>

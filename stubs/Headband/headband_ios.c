@@ -1,5 +1,5 @@
 /* Stand-in for the headband's iOS plugin (a device's driver), linked into the app as "__Internal": the functions
- * that SDK B0003 (003) and SDK B0001 (005) call. It keeps the callbacks it is handed and answers through them from
+ * that SDK B0003 and SDK B0001 call. It keeps the callbacks it is handed and answers through them from
  * a worker thread, from the headband recording that HEADBAND_RECORDING names (format: HeadbandRecording.cs).
  * The two SDK versions share some callbacks but read other formats: it answers in the format of the version
  * whose call it had last (B0003: "<tag>" then values, space separated; B0001: "<x>y>z>", one digit a channel).
@@ -276,7 +276,7 @@ static char *mcuid_of(const char *address)
 	return strdup(d ? d->mcuid : "");
 }
 
-/* SDK B0003 (003) */
+/* SDK B0003 */
 void Initialized(void) { post(INIT, 1, NULL, B0003); }
 void ConnectDevice(const char *address, int type) { post(CONNECT, 1, address, B0003); }
 void DisconnectDevice(const char *address, int type) { post(DISCONNECT, 0, address, B0003); }
@@ -293,7 +293,7 @@ void startStopEEG(int start) { post(EEG, start, NULL, B0003); }
 void FNFL_EEG_GetGoodConnectionCheck(callback cb) { eeg_good_connection = cb; }
 void FNFL_EEG_GetBatteryLevelUpdate(callback cb) { eeg_battery = cb; }
 
-/* SDK B0001 (005) */
+/* SDK B0001 */
 void _iOSBluetoothLEInitialize(int asCentral, int asPeripheral) { post(INIT, 1, NULL, B0001); }
 void connectBLE(const char *address) { post(CONNECT, 1, address, B0001); }
 void disconnectBLE(void) { post(DISCONNECT, 0, NULL, B0001); }
