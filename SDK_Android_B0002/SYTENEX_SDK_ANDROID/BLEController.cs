@@ -22,7 +22,7 @@ namespace SYTENEX_SDK_ANDROID
         private string currentConnectedDevice;
         private string deviceList;
         private string battStatus;
-        private string btConnectionStatus = "Not Connected";
+        private string btConnectionStatus = BLEConstantsExternal.notConnected;
         private string btStatus = BLEConstants.deviceOff;
 
         //Singleton debug boolean to prevent bluetooth init multiple time problem

@@ -125,10 +125,10 @@ namespace SYTENEX_SDK_ANDROID
             if (b_startReceiving)
             {
                 string[] slist = tmpdata.Split(new Char[] { '>' });
-                if (slist.Length < 2)
+                if (slist.Length < EEGConstants.NUM_MENTALSTATES)
                 {
                     int i;
-                    for (i = 0; i < 2; i++)
+                    for (i = 0; i < EEGConstants.NUM_MENTALSTATES; i++)
                     {
                         EEG_MentalStateBuffer[i] = 0.0f;
                     }

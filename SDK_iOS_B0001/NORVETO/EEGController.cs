@@ -37,11 +37,11 @@ public class EEGController : ScriptableObject{
 	private bool alreadyInitialized = false;
 
 	/** Variables for storing brainwave and physiological data*/
-	private float[] wavebuffer = new float[1000];
-	private float[] freqbuffer = new float[400];
+	private float[] wavebuffer = new float[EEGConstants.HW_BUFFER_SIZE];
+	private float[] freqbuffer = new float[EEGConstants.NUM_FREQBUFFER_SIZE];
 	private float[] accbuffer = new float[3];
-	private float[] EEG_MentalStateBuffer = new float[2];
-	private bool[] chok = new bool[4];
+	private float[] EEG_MentalStateBuffer = new float[EEGConstants.NUM_MENTALSTATES];
+	private bool[] chok = new bool[EEGConstants.NUM_CHANNELS];
 
 
 	// STARTING MENTAL STATE SCORES CALCULATIONS
@@ -103,11 +103,11 @@ public class EEGController : ScriptableObject{
 	/** iOS Pluing-in Coordinator Methods **/
 	/*****************************************************/
 	
-	// 11: EEG_ChangeColorCode: Called whenever the EEG device changes the color codedwave(i.e decompression) 
+	// EEG_ChangeColorCode: Called whenever the EEG device changes the color codedwave(i.e decompression) 
 	public void EEG_ChangeColorCode(string mess){
 	}
 	
-	// 12: EEG_GetAccXYZ: Called whenever the EEG device sends accelaration data: tmpdata format       -500.030000>615.000000>0.000000<
+	// EEG_GetAccXYZ: Called whenever the EEG device sends accelaration data: tmpdata format       -500.030000>615.000000>0.000000<
 	public void EEG_GetAccXYZ(string tmpdata){
 		string[] accXYZ = tmpdata.Split('>');
 		if (accXYZ.Length < 3) {
@@ -133,13 +133,13 @@ public class EEGController : ScriptableObject{
 			btAccValueDelegate(accbuffer);
 	}
 	
-	// 13: EEG_GetMentalStateData: Called whenever the EEG device sends mental state data
+	// EEG_GetMentalStateData: Called whenever the EEG device sends mental state data
 	public void EEG_GetMentalStateData(string tmpdata){
 
 		if (b_startReceiving == true) {
 			string[] attrelVal = tmpdata.Split ('>');
-			if (attrelVal.Length < 2) {
-						for (int i =0; i < 2; i++)
+			if (attrelVal.Length < EEGConstants.NUM_MENTALSTATES) {
+						for (int i =0; i < EEGConstants.NUM_MENTALSTATES; i++)
 								EEG_MentalStateBuffer [i] = 0;
 						return;
 				} else {
@@ -167,7 +167,7 @@ public class EEGController : ScriptableObject{
 		}
 	}
 
-	// 14: EEG_GetConnectionStatus: Called whenever the EEG device sends connection status
+	// EEG_GetConnectionStatus: Called whenever the EEG device sends connection status
 	public void EEG_GetConnectionStatus(string tmpData){
 		if( btConnectionStatusDelegate != null ) {
 			if( string.Equals(tmpData, "true") ) {
@@ -179,7 +179,7 @@ public class EEGController : ScriptableObject{
 		}
 	}
 	
-	// 15: EEG_GetChannelStatus: Called whenever the EEG device sends each sensor (IN ORDER) 	
+	// EEG_GetChannelStatus: Called whenever the EEG device sends each sensor (IN ORDER) 	
 	public void EEG_GetChannelStatus(string tmpData){
 
 		for(int i=0; i < tmpData.Length;i++){
@@ -212,11 +212,11 @@ public class EEGController : ScriptableObject{
 	 * EEG_GetFreqData
 	 *********************/
 	
-	// 2: EEG_GetWaveData: Called whenever the EEG device sends wave data
+	// EEG_GetWaveData: Called whenever the EEG device sends wave data
 	private void EEG_GetWaveData(string tmpdata){
 		string[] tempWave = tmpdata.Split('>');
-		if (tempWave.Length < 1000) {
-			for (int i =0; i < 1000; i++)
+		if (tempWave.Length < EEGConstants.HW_BUFFER_SIZE) {
+			for (int i =0; i < EEGConstants.HW_BUFFER_SIZE; i++)
 				wavebuffer[i] = 0;
 			return;
 		}
@@ -239,11 +239,11 @@ public class EEGController : ScriptableObject{
 
 	}
 	
-	// 3: EEG_GetFreqData: Called whenever the EEG devices sends fft data 
+	// EEG_GetFreqData: Called whenever the EEG devices sends fft data 
 	private void EEG_GetFreqData(string tmpdata){
 		string[] tempFreq = tmpdata.Split('>');
-		if (tempFreq.Length < 400) {
-			for (int i =0; i < 400; i++)
+		if (tempFreq.Length < EEGConstants.NUM_FREQBUFFER_SIZE) {
+			for (int i =0; i < EEGConstants.NUM_FREQBUFFER_SIZE; i++)
 				freqbuffer[i] = 0;
 			return;
 		}

@@ -125,8 +125,8 @@ namespace NORVETO
         string deviceList;
         MyBLEListCallBack deviceListReady;
 
-        string btConnectionStatus = "Not Connected";
-        string btStatus = "Device_Off";
+        string btConnectionStatus = BLEConstantsExternal.notConnected;
+        string btStatus = BLEConstants.deviceOff;
         string battStatus;
         private static BLEController instance;
 

@@ -21,8 +21,8 @@ namespace NORVETO {
 	
 		private static BLEController instance ;
 		string currentConnectedDevice=string.Empty;
-		string btConnectionStatus="Not Connected";
-		string btStatus="Device_Off";
+		string btConnectionStatus=BLEConstantsExternal.notConnected;
+		string btStatus=BLEConstants.deviceOff;
 		
 
 		
@@ -173,7 +173,7 @@ namespace NORVETO {
 				
 				BLEConstants.ConnectDevice(bluetoothIDToConnect, 0);
 				
-				updateBTConnectionStatus("Connecting");
+				updateBTConnectionStatus(BLEConstantsExternal.connecting);
 			}
 		}
 		
@@ -185,7 +185,7 @@ namespace NORVETO {
 			string connectedDevice=tmpData;
 			currentConnectedDevice = tmpData;
 
-			updateBTConnectionStatus("Connected");
+			updateBTConnectionStatus(BLEConstantsExternal.connected);
 			
 			return connectedDevice;
 		}
@@ -237,7 +237,7 @@ namespace NORVETO {
 			BLEConstants.DisconnectDevice(address, 0);
 			currentConnectedDevice=string.Empty;
 			
-			updateBTConnectionStatus("Not Connected");
+			updateBTConnectionStatus(BLEConstantsExternal.notConnected);
 		}
 
 		public void startStopScanning(string status)
@@ -283,7 +283,7 @@ namespace NORVETO {
 			else
 			{
 				btStatus=BLEConstants.deviceOff;
-				updateBTConnectionStatus("Not Connected");
+				updateBTConnectionStatus(BLEConstantsExternal.notConnected);
 			}
 		}
 		

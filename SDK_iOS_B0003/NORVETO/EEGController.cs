@@ -137,7 +137,7 @@ namespace NORVETO {
 			tmpdata = tmpdata.Substring(tmpdata.IndexOf(">")+1, tmpdata.Length-tmpdata.IndexOf(">")-1);
 			string[] tmp=tmpdata.Split(new char[]{' '},System.StringSplitOptions.RemoveEmptyEntries);
 			
-			if(tmp.Length<3)
+			if(tmp.Length<EEGConstants.NUM_MENTALSTATES)
 			{
 				for(int i=0;i<EEGConstants.NUM_MENTALSTATES;i++)
 					EEG_MentalStateBuffer[i]=0;

@@ -19,7 +19,7 @@ namespace SYTENEX_SDK_ANDROID
         private MyBLEStringCallBack scanCallBack = null;
         private MyBLEStringCallBack errorLogCallBack = null;
 
-        private string btConnectionStatus = "Not Connected";
+        private string btConnectionStatus = BLEConstantsExternal.notConnected;
         private string btStatus = BLEConstants.deviceOff;
 
         bool alreadyInitialized = false;
