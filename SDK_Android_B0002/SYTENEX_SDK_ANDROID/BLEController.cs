@@ -137,9 +137,7 @@ namespace SYTENEX_SDK_ANDROID
         }
         public string getSDKVersion()
         {
-            string versionTxt = string.Empty;
-            versionTxt = BLEConstants.SDK_LIBRARY_VERSION + "." + BLEConstants.pluginClass.CallStatic<string>("getPluginVersion");
-            return versionTxt;
+            return BLEConstants.SDK_LIBRARY_VERSION + "." + BLEConstants.pluginClass.CallStatic<string>("getPluginVersion");
         }
         public void setBluetoothConnection(string bluetoothIDToConnect)
         {
@@ -300,28 +298,28 @@ namespace SYTENEX_SDK_ANDROID
 
         private void readBlueToothLocalFile(ref Dictionary<string, string> UUIDMACIn)
         {
-            StreamWriter SW = new StreamWriter(BLEConstants.getPATH() + "BlueToothConnection.txt", true);
-            SW.Close();
+            StreamWriter sw = new StreamWriter(BLEConstants.getPATH() + "BlueToothConnection.txt", true);
+            sw.Close();
 
-            StreamReader SREP = new StreamReader(BLEConstants.getPATH() + "BlueToothConnection.txt");
-            string STRING;
-            while ((STRING = SREP.ReadLine()) != null)
+            StreamReader readBlueToothFile = new StreamReader(BLEConstants.getPATH() + "BlueToothConnection.txt");
+            string line;
+            while ((line = readBlueToothFile.ReadLine()) != null)
             {
-                int split = STRING.IndexOf(',');
+                int split = line.IndexOf(',');
                 if (split == -1)
                 {
 
                 }
                 else
                 {
-                    if (UUIDMACIn.ContainsKey(STRING.Substring(0, split)))
+                    if (UUIDMACIn.ContainsKey(line.Substring(0, split)))
                     {
                         continue;
                     }
-                    UUIDMACIn.Add(STRING.Substring(0, split), STRING.Substring(split + 1, STRING.Length - (split + 1)));
+                    UUIDMACIn.Add(line.Substring(0, split), line.Substring(split + 1, line.Length - (split + 1)));
                 }
             }
-            SREP.Close();
+            readBlueToothFile.Close();
         }
         private bool writeUUID(string uniqueIDMAC, string MCUID, ref Dictionary<string, string> MCUids)
         {
@@ -329,40 +327,38 @@ namespace SYTENEX_SDK_ANDROID
             {
                 return false;
             }
-            StreamWriter SW = new StreamWriter(BLEConstants.getPATH() + "BlueToothConnection.txt", true);
-            SW.WriteLine(uniqueIDMAC + ',' + MCUID);
+            StreamWriter sw = new StreamWriter(BLEConstants.getPATH() + "BlueToothConnection.txt", true);
+            sw.WriteLine(uniqueIDMAC + ',' + MCUID);
             MCUids.Add(uniqueIDMAC, MCUID);
-            SW.Close();
+            sw.Close();
 
-            StreamWriter SW0 = new StreamWriter(BLEConstants.getPATH() + "BlueToothConnectionMCUID.txt", true);
-            SW0.WriteLine(MCUID);
-            SW0.Close();
+            StreamWriter sw1 = new StreamWriter(BLEConstants.getPATH() + "BlueToothConnectionMCUID.txt", true);
+            sw1.WriteLine(MCUID);
+            sw1.Close();
             return true;
         }
         private String loadSVMText(String fileName)
         {
             TextAsset txtAsset = (TextAsset)Resources.Load(fileName, typeof(TextAsset));
-            string tempTxt = txtAsset.text;
-            return tempTxt;
+            return txtAsset.text;
         }
-        private void callGetDeviceListCB(object State)
+        private void callGetDeviceListCB(object state)
         {
-            if (State != timer) return;
+            if (state != timer) return;
             MyBLEListCallBack deviceListReady = this.deviceListReady;
             this.deviceListReady = null;
-            string[] _deviceList = GetDeviceList();
-            if (_deviceList == null)
+            string[] list = GetDeviceList();
+            if (list == null)
             {
-                _deviceList = new string[1];
-                _deviceList[0] = "NULL";
-                deviceListReady(_deviceList);
+                list = new string[1];
+                list[0] = "NULL";
+                deviceListReady(list);
             }
             else
             {
-                deviceListReady(_deviceList);
+                deviceListReady(list);
             }
-            deviceListReady = null;
-            ((System.Threading.Timer)State).Dispose();
+            ((System.Threading.Timer)state).Dispose();
         }
         private string[] GetDeviceList()
         {
@@ -371,7 +367,7 @@ namespace SYTENEX_SDK_ANDROID
                 return null;
             }
 
-            string[] Neeurolist = new string[25];
+            string[] Neeurolist;
             string list = string.Empty;
             Neeurolist = deviceList.Split(new Char[] { ',' });
             int Count = 0;

@@ -200,9 +200,7 @@ public class EEGController : ScriptableObject{
 
 	private float GetBrainScore()
 	{
-		float score = 0;
-
-		return score;
+		return 0;
 	}
 
 

@@ -203,9 +203,7 @@ namespace NORVETO
 
         public string getSDKVersion()
         {
-            string version = string.Empty;
-            version = BLEConstants.SDK_LIBRARY_VERSION + ".IOS version is " + BLEConstants.getVersion();
-            return version;
+            return BLEConstants.SDK_LIBRARY_VERSION + ".IOS version is " + BLEConstants.getVersion();
         }
 
         public void putCompletedBTInit(MyBLEStringCallBack unityBTDelegate)
@@ -523,21 +521,21 @@ namespace NORVETO
         /// <param name="UUIDMACIn"></param>
         void readBlueToothLocalFile(ref Dictionary<string, string> UUIDMACIn)
         {
-            StreamWriter logWriter = new StreamWriter(BLEConstants.getPATH() + "BlueToothConnection.txt", true);
-            logWriter.Close();
+            StreamWriter sw = new StreamWriter(BLEConstants.getPATH() + "BlueToothConnection.txt", true);
+            sw.Close();
 
-            StreamReader logReader = new StreamReader(BLEConstants.getPATH() + "BlueToothConnection.txt");
-            string s;
-            while ((s = logReader.ReadLine()) != null)
+            StreamReader readBlueToothFile = new StreamReader(BLEConstants.getPATH() + "BlueToothConnection.txt");
+            string line;
+            while ((line = readBlueToothFile.ReadLine()) != null)
             {
                 // File reading section.
-                int indexOf = s.IndexOf(',');
-                if (indexOf == -1) continue;
+                int index = line.IndexOf(',');
+                if (index == -1) continue;
 
-                if (UUIDMACIn.ContainsKey(s.Substring(0, indexOf))) continue;
-                UUIDMACIn.Add(s.Substring(0, indexOf), s.Substring(indexOf + 1, s.Length - (indexOf + 1)));
+                if (UUIDMACIn.ContainsKey(line.Substring(0, index))) continue;
+                UUIDMACIn.Add(line.Substring(0, index), line.Substring(index + 1, line.Length - (index + 1)));
             }
-            logReader.Close();
+            readBlueToothFile.Close();
         }
 
         bool writeUUID(string uniqueIDMAC, string MCUID, ref Dictionary<string, string> MCUids)
@@ -545,14 +543,14 @@ namespace NORVETO
             // if key contains then we don't add.
             if (MCUids.ContainsKey(uniqueIDMAC)) return false;
 
-            StreamWriter logWriter = new StreamWriter(BLEConstants.getPATH() + "BlueToothConnection.txt", true);
-            logWriter.WriteLine(uniqueIDMAC + ',' + MCUID);
+            StreamWriter sw = new StreamWriter(BLEConstants.getPATH() + "BlueToothConnection.txt", true);
+            sw.WriteLine(uniqueIDMAC + ',' + MCUID);
             MCUids.Add(uniqueIDMAC, MCUID);
-            logWriter.Close();
+            sw.Close();
 
-            StreamWriter logWriterMCUID = new StreamWriter(BLEConstants.getPATH() + "BlueToothConnectionMCUID.txt", true);
-            logWriterMCUID.WriteLine(MCUID);
-            logWriterMCUID.Close();
+            StreamWriter sw1 = new StreamWriter(BLEConstants.getPATH() + "BlueToothConnectionMCUID.txt", true);
+            sw1.WriteLine(MCUID);
+            sw1.Close();
             return true;
         }
 
@@ -563,35 +561,32 @@ namespace NORVETO
         string loadSVMText(string fileName)
         {
             TextAsset mytxtdata = (TextAsset)Resources.Load(fileName, typeof(TextAsset)); //注意不能写fileName.txt
-            string text = mytxtdata.text;
-
-            return text;
+            return mytxtdata.text;
         }
 
         #endregion
 
-        void callGetDeviceListCB(object State)
+        void callGetDeviceListCB(object state)
         {
-            if (State != timer) return;
+            if (state != timer) return;
             MyBLEListCallBack deviceListReady = this.deviceListReady;
             this.deviceListReady = null;
-            string [] List = GetDeviceList();
+            string [] list = GetDeviceList();
             clearList();
 
-            if (List == null)
+            if (list == null)
             {
                 // Update display.
-                List = new string[1];
-                List[0] = "NULL";
-                deviceListReady(List);
+                list = new string[1];
+                list[0] = "NULL";
+                deviceListReady(list);
             }
             else
             {
-                deviceListReady(List);
+                deviceListReady(list);
             }
             
-            deviceListReady = null;
-            ((Timer)State).Dispose();
+            ((Timer)state).Dispose();
         }
 
         /// <summary>
@@ -605,7 +600,7 @@ namespace NORVETO
             {
                 return null;
             }
-            string[] outList = new string[25];
+            string[] outList;
             string outString = string.Empty;
 
             outList = deviceList.Split(',');

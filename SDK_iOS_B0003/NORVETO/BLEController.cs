@@ -103,9 +103,7 @@ namespace NORVETO {
 		
 		public string getSDKVersion()
 		{
-			string sdkVersion=string.Empty;
-			sdkVersion="B0003.IOS version is " + BLEConstants.getVersion();
-			return sdkVersion;
+			return "B0003.IOS version is " + BLEConstants.getVersion();
 		}
 		
 		public void putCompletedBTInit(MyBLEStringCallBack unityBTDelegate)
@@ -182,12 +180,11 @@ namespace NORVETO {
 			tmpData = tmpData.Substring(tmpData.IndexOf(">")+1, tmpData.Length-tmpData.IndexOf(">")-1);
 			
 			Debug.Log ("doneConnection = " + tmpData);
-			string connectedDevice=tmpData;
 			currentConnectedDevice = tmpData;
 
 			updateBTConnectionStatus(BLEConstantsExternal.connected);
 			
-			return connectedDevice;
+			return tmpData;
 		}
 
 
@@ -384,8 +381,7 @@ namespace NORVETO {
 			var txtfile = (TextAsset)Resources.Load(fileName, typeof(TextAsset));
 			
 			
-			string txt = txtfile.text;
-			return txt;
+			return txtfile.text;
 		}
 	}
 }

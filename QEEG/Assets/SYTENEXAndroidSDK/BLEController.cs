@@ -107,9 +107,7 @@ namespace SYTENEX_SDK_ANDROID
 
         public string getSDKVersion()
         {
-            string returnStr = string.Empty;
-            returnStr = BLEConstants.SDK_LIBRARY_VERSION + "." + BLEConstants.pluginClass.CallStatic<string>("getPluginVersion");
-            return returnStr;
+            return BLEConstants.SDK_LIBRARY_VERSION + "." + BLEConstants.pluginClass.CallStatic<string>("getPluginVersion");
 
         }
 
@@ -218,16 +216,16 @@ namespace SYTENEX_SDK_ANDROID
             StreamWriter sw = new StreamWriter(BLEConstants.getPATH() + "BlueToothConnection.txt", true);
             sw.Close();
             StreamReader readBlueToothFile = new StreamReader(BLEConstants.getPATH() + "BlueToothConnection.txt");
-            string reader = "";
-            while ((reader = readBlueToothFile.ReadLine()) != null)
+            string line = "";
+            while ((line = readBlueToothFile.ReadLine()) != null)
             {
-                var index = reader.IndexOf(',');
+                var index = line.IndexOf(',');
                 if (index != -1)
                 {
-                    if (UUIDMACIn.ContainsKey(reader.Substring(0, index)))
+                    if (UUIDMACIn.ContainsKey(line.Substring(0, index)))
                         continue;
                     else
-                        UUIDMACIn.Add(reader.Substring(0, index), reader.Substring(index + 1, reader.Length - (index + 1)));
+                        UUIDMACIn.Add(line.Substring(0, index), line.Substring(index + 1, line.Length - (index + 1)));
                 }
             }
             readBlueToothFile.Close();
@@ -254,8 +252,7 @@ namespace SYTENEX_SDK_ANDROID
         private string loadSVMText(string fileName)
         {
             TextAsset asset = (TextAsset)Resources.Load(fileName, typeof(TextAsset));
-            string contents = asset.text;
-            return contents;
+            return asset.text;
 
         }
 

@@ -44,8 +44,8 @@ public class DrawEEGGraphEX_MentalState : MonoBehaviour {
 
 	void Awake(){
 		//Initialize all components
-		MeshFilter mf = gameObject.AddComponent(typeof(MeshFilter)) as MeshFilter;
-		MeshRenderer mr = gameObject.AddComponent(typeof(MeshRenderer)) as MeshRenderer;
+		MeshFilter mf = gameObject.AddComponent<MeshFilter>();
+		MeshRenderer mr = gameObject.AddComponent<MeshRenderer>();
 
 		//Generate Mesh
 		mesh = new Mesh();		//Use for Graph Mesh
