@@ -109,8 +109,8 @@ namespace SYTENEX_SDK_ANDROID
 					continue;
 				}
 
-				float f2 = (float)System.Convert.ToDouble(slist[k], CultureInfo.InvariantCulture);
-				accbuffer[k]= f2;
+				float tmpFloat = (float)System.Convert.ToDouble(slist[k], CultureInfo.InvariantCulture);
+				accbuffer[k]= tmpFloat;
 				
 			}			
 			if(btAccValueDelegate != null)
@@ -150,12 +150,12 @@ namespace SYTENEX_SDK_ANDROID
                         continue;
                     }
 
-                    float f2 = (float)System.Convert.ToDouble(slist[k], CultureInfo.InvariantCulture);
+                    float tmpFloat = (float)System.Convert.ToDouble(slist[k], CultureInfo.InvariantCulture);
 
 
                     if (accbuffer[1] > 0)
                     {
-                        EEG_MentalStateBuffer[k] = f2;
+                        EEG_MentalStateBuffer[k] = tmpFloat;
                     }
                     else
                     {
@@ -238,10 +238,10 @@ namespace SYTENEX_SDK_ANDROID
 					continue;
 				}
 
-				float f2 = (float)System.Convert.ToDouble(slist[k], CultureInfo.InvariantCulture);
+				float tmpFloat = (float)System.Convert.ToDouble(slist[k], CultureInfo.InvariantCulture);
 				if( accbuffer[1] > 0 )
 				{
-					wavebuffer[k]= f2;
+					wavebuffer[k]= tmpFloat;
 				}
 				else
 				{
@@ -277,10 +277,10 @@ namespace SYTENEX_SDK_ANDROID
 				{
 					continue;
 				}
-				float f2 = (float)System.Convert.ToDouble(slist[k], CultureInfo.InvariantCulture);
+				float tmpFloat = (float)System.Convert.ToDouble(slist[k], CultureInfo.InvariantCulture);
 				if( accbuffer[1] > 0 )
 				{
-					freqbuffer[k]= f2;
+					freqbuffer[k]= tmpFloat;
 				}
 				else
 				{
